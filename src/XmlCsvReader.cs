@@ -87,9 +87,8 @@ namespace FendeBex.CS {
       }
       //
       public override int AttributeCount {
-         // The count comes from the last data line read. It does not depend on which node is
-         // current, so the root and end elements report that line's fields too.
-         get { return m_tokenValues.Count; }    // Gets the number of attributes on the current node.
+         // The count comes from the last data line read; end elements have no attributes.
+         get { return ( m_nodeType == XmlNodeType.EndElement ) ? 0 : m_tokenValues.Count; }    // Gets the number of attributes on the current node.
       }
       //
       public override bool EOF {
@@ -119,9 +118,8 @@ namespace FendeBex.CS {
       //
       public override Boolean HasValue {
          get {
-            // Only attribute nodes report a value. The text node entered through
-            // ReadAttributeValue reports false here even though Value is set.
-            if ( m_readState == ReadState.Interactive ) return ( m_nodeType == XmlNodeType.Attribute );
+            // Attribute nodes and the text node entered through ReadAttributeValue report a value.
+            if ( m_readState == ReadState.Interactive ) return ( m_nodeType == XmlNodeType.Attribute || m_nodeType == XmlNodeType.Text );
             else return false;
          }
       }
@@ -280,15 +278,15 @@ namespace FendeBex.CS {
       //
       private void SetupAttribute() {
          m_nodeType = XmlNodeType.Attribute;
-         // The attribute name and value are both taken by position from m_tokenValues.
-         // m_currentAttributeIndex must already lie between 0 and Count - 1.
-         m_name = m_tokenValues.Keys[ m_currentAttributeIndex ];
-         m_value = m_tokenValues[ m_currentAttributeIndex ].ToString();
          // The element name is remembered only on the first move into the attributes.
          // MoveToElement can then restore it, and later moves between attributes do not overwrite
          // it.
          if ( m_parentNode == "" )
             m_parentNode = m_name;
+         // The attribute name and value are both taken by position from m_tokenValues.
+         // m_currentAttributeIndex must already lie between 0 and Count - 1.
+         m_name = m_tokenValues.Keys[ m_currentAttributeIndex ];
+         m_value = m_tokenValues[ m_currentAttributeIndex ].ToString();
       }
       //
       public override void Close() {
@@ -300,7 +298,7 @@ namespace FendeBex.CS {
       //
       public override bool MoveToFirstAttribute() {
          // Moves to the first attribute within the current node.
-         if ( m_tokenValues.Count == 0 )
+         if ( AttributeCount == 0 )
             return false;
          m_currentAttributeIndex = 0;
          SetupAttribute();
@@ -309,7 +307,7 @@ namespace FendeBex.CS {
       //
       public override bool MoveToNextAttribute() {
          // Moves to the next attribute within the current node.
-         if ( m_currentAttributeIndex >= m_tokenValues.Count - 1 )
+         if ( m_currentAttributeIndex >= AttributeCount - 1 )
             return false;
          else
             m_currentAttributeIndex++;
@@ -331,13 +329,11 @@ namespace FendeBex.CS {
       //
       public override string GetAttribute( int i ) {
          // Gets the value of the attribute with the specified index.
-         SetupAttribute();
          return m_tokenValues[ i ].ToString();
       }
       //
       public override string GetAttribute( string name ) {
          // Gets the value of the attribute with the specified LocalName.
-         SetupAttribute();
          return m_tokenValues[ name ].ToString();
       }
       //
@@ -370,11 +366,11 @@ namespace FendeBex.CS {
       }
       //
       public override string ReadInnerXml() {
-         return "";         // Gets all the XML markup inside this element.
+         return base.ReadInnerXml();         // Gets all the XML markup inside this element.
       }
       //
       public override string ReadOuterXml() {
-         return "";         // Gets the current node and all its contents, including markup.
+         return base.ReadOuterXml();         // Gets the current node and all its contents, including markup.
       }
       //
       public override string ReadString() {
