@@ -103,7 +103,7 @@ namespace FendeBex.CS {
       //
       public override string this[ string name ] {
          // Gets the value of the attribute with the specified LocalName.
-         get { return m_tokenValues[name].ToString(); }
+         get { return m_tokenValues[name]; }
       }
       //
       public override int Depth {
@@ -174,9 +174,9 @@ namespace FendeBex.CS {
             // handle header lines
             if ( m_hasColumnHeaders == true ) {
                // The first line is taken as the header only when the constructor asked for it.
-               // ReadLine gives null on an empty file, so Split would then throw.
+               // An empty file has no header line and gives an empty root.
                string currLine = m_fileStream.ReadLine();
-               m_headerValues = currLine.Split( new char[] { ',' } );
+               m_headerValues = ( currLine ?? "" ).Split( new char[] { ',' } );
             }
             // create the root node
             SetupRootNode();
@@ -215,11 +215,11 @@ namespace FendeBex.CS {
          string columnName = "";
          // Each value becomes an attribute. With headers, the i-th value is named by the i-th
          // header field. Without headers it is named by the prefix plus its position, so "a,b"
-         // gives col0="a" col1="b". A row with more fields than the header line makes
-         // m_headerValues[i] go past the array end.
+         // gives col0="a" col1="b". Fields past the end of the header line are named by the
+         // prefix too.
          for ( int i = 0; i < tokens.Length; i++ ) {
             columnName = "";
-            if ( m_hasColumnHeaders == true )
+            if ( m_hasColumnHeaders == true && i < m_headerValues.Length )
                columnName = m_headerValues[i].ToString();
             else
                columnName = CsvColumnPrefix + i.ToString();
@@ -333,8 +333,8 @@ namespace FendeBex.CS {
       }
       //
       public override string GetAttribute( string name ) {
-         // Gets the value of the attribute with the specified LocalName.
-         return m_tokenValues[ name ].ToString();
+         // Gets the value of the attribute with the specified LocalName, or null.
+         return m_tokenValues[ name ];
       }
       //
       public override void MoveToAttribute( int i ) {
@@ -355,9 +355,13 @@ namespace FendeBex.CS {
       }
       //
       public override Boolean MoveToElement() {
-         // Moves to the element that contains the current attribute node.
+         // Moves to the element that contains the current attribute node; elsewhere it stays put.
+         if ( m_nodeType != XmlNodeType.Attribute && m_nodeType != XmlNodeType.Text )
+            return false;
          m_currentAttributeIndex = -1;
          m_nodeType = XmlNodeType.Element;
+         m_depth = 1;
+         m_value = null;
          // This restores the name that SetupAttribute saved. It then clears the saved name so the
          // next entry into the attributes records it again.
          m_name = m_parentNode;

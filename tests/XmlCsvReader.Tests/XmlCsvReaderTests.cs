@@ -57,7 +57,7 @@ namespace FendeBex.CS.Tests {
       //
       [Fact]
       public void HeaderLineNamesTheFields() {
-         XmlCsvReader reader = new XmlCsvReader( Csv( "name,age", "ann,30", "bob,41" ), true );
+         XmlCsvReader reader = new XmlCsvReader( Csv( "name,age", "ann,30", "bob,41,x" ), true );
          Assert.True( reader.HasColumnHeaders );
          ReadNode( reader, XmlNodeType.Element, "csv" );
          ReadNode( reader, XmlNodeType.Element, "row" );
@@ -67,6 +67,11 @@ namespace FendeBex.CS.Tests {
          ReadNode( reader, XmlNodeType.Element, "row" );
          Assert.Equal( "bob", reader["name"] );
          Assert.Equal( "41", reader["age"] );
+         Assert.Equal( "x", reader["col2"] );
+         reader.Close();
+         reader = new XmlCsvReader( Csv(), true );
+         ReadNode( reader, XmlNodeType.Element, "csv" );
+         ReadNode( reader, XmlNodeType.EndElement, "csv" );
       }
       //
       [Fact]
@@ -119,6 +124,8 @@ namespace FendeBex.CS.Tests {
          Assert.Equal( "ann", reader.GetAttribute( 0 ) );
          Assert.Equal( "30", reader["age"] );
          Assert.Equal( "30", reader.GetAttribute( "age" ) );
+         Assert.Null( reader.GetAttribute( "nosuch" ) );
+         Assert.Null( reader["nosuch"] );
          Assert.Equal( XmlNodeType.Element, reader.NodeType );
          Assert.Equal( "row", reader.Name );
       }
@@ -128,6 +135,8 @@ namespace FendeBex.CS.Tests {
          XmlCsvReader reader = new XmlCsvReader( Csv( "a,b,c" ) );
          reader.Read();
          Assert.False( reader.MoveToFirstAttribute() );
+         Assert.False( reader.MoveToElement() );
+         Assert.Equal( "csv", reader.Name );
          reader.Read();
          Assert.True( reader.MoveToFirstAttribute() );
          AssertAttribute( reader, "col0", "a" );
@@ -150,6 +159,8 @@ namespace FendeBex.CS.Tests {
          Assert.True( reader.MoveToElement() );
          Assert.Equal( XmlNodeType.Element, reader.NodeType );
          Assert.Equal( "row", reader.Name );
+         Assert.Equal( 1, reader.Depth );
+         Assert.Null( reader.Value );
       }
       //
       [Fact]
