@@ -98,7 +98,7 @@ namespace FendeBex.CS {
       //
       public override string this[ int i ] {
          // Gets the value of the attribute with the specified index.
-         get { return m_tokenValues[i].ToString(); }
+         get { return m_tokenValues[i]; }
       }
       //
       public override string this[ string name ] {
@@ -220,7 +220,7 @@ namespace FendeBex.CS {
          for ( int i = 0; i < tokens.Length; i++ ) {
             columnName = "";
             if ( m_hasColumnHeaders == true && i < m_headerValues.Length )
-               columnName = m_headerValues[i].ToString();
+               columnName = m_headerValues[i];
             else
                columnName = CsvColumnPrefix + i.ToString();
             // NameValueCollection merges values that share a key into one comma-joined entry. So a
@@ -286,7 +286,7 @@ namespace FendeBex.CS {
          // The attribute name and value are both taken by position from m_tokenValues.
          // m_currentAttributeIndex must already lie between 0 and Count - 1.
          m_name = m_tokenValues.Keys[ m_currentAttributeIndex ];
-         m_value = m_tokenValues[ m_currentAttributeIndex ].ToString();
+         m_value = m_tokenValues[ m_currentAttributeIndex ];
       }
       //
       public override void Close() {
@@ -329,7 +329,7 @@ namespace FendeBex.CS {
       //
       public override string GetAttribute( int i ) {
          // Gets the value of the attribute with the specified index.
-         return m_tokenValues[ i ].ToString();
+         return m_tokenValues[ i ];
       }
       //
       public override string GetAttribute( string name ) {
@@ -346,7 +346,7 @@ namespace FendeBex.CS {
       public override Boolean MoveToAttribute( string name ) {
          // Moves to the attribute with the specified name.
          for ( int i = 0; i < AttributeCount; i++ )
-            if ( m_tokenValues.Keys[ i ].ToString() == name ) {
+            if ( m_tokenValues.Keys[ i ] == name ) {
                m_currentAttributeIndex = i;
                SetupAttribute();
                return true;
