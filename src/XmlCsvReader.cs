@@ -175,8 +175,7 @@ namespace FendeBex.CS {
             if ( m_hasColumnHeaders == true ) {
                // The first line is taken as the header only when the constructor asked for it.
                // An empty file has no header line and gives an empty root.
-               string currLine = m_fileStream.ReadLine();
-               m_headerValues = ( currLine ?? "" ).Split( new char[] { ',' } );
+               m_headerValues = ( m_fileStream.ReadLine() ?? "" ).Split( new char[] { ',' } );
             }
             // create the root node
             SetupRootNode();
@@ -218,7 +217,6 @@ namespace FendeBex.CS {
          // gives col0="a" col1="b". Fields past the end of the header line are named by the
          // prefix too.
          for ( int i = 0; i < tokens.Length; i++ ) {
-            columnName = "";
             if ( m_hasColumnHeaders == true && i < m_headerValues.Length )
                columnName = m_headerValues[i];
             else
